@@ -49,8 +49,8 @@ namespace CollageLib.Collage
         }
 
         /// <summary>
-        /// Positions start at the border, not zero; the collage size is computed first because row
-        /// wrapping below compares against that computed width.
+        /// Positions start at the border, not zero; rows wrap where CalculateCollageWidthAndHeight
+        /// wraps them, so the collage keeps the computed size.
         /// </summary>
         public TilesContent CreateCollage(Action<int> updateProgress)
         {
@@ -75,13 +75,11 @@ namespace CollageLib.Collage
                 {
                     imageInRow++;
 
-                    //Check for most height within a row:
-                    if ((img.Height * _settings.ImageResizing) > maxHeightInRow)
-                        maxHeightInRow = (int) (img.Height * _settings.ImageResizing);
-
-                    //Check if new row is needed
-                    if (_posX + _settings.ImageSpacing +
-                        (img.Width * _settings.ImageResizing) + _settings.BorderInPx > tilesContent.Width)
+                    //Check if new row is needed, at the same place as CalculateCollageWidthAndHeight
+                    if (_settings.MaxWidthType == "images"
+                        ? imageInRow > _settings.MaxWidth
+                        : _posX + _settings.ImageSpacing +
+                          (img.Width * _settings.ImageResizing) + _settings.BorderInPx > _settings.MaxWidth)
                     {
                         _posX = _settings.BorderInPx;
                         // Moves down by the tallest scaled image of the finished row plus spacing,
@@ -90,6 +88,10 @@ namespace CollageLib.Collage
                         maxHeightInRow = 0;
                         imageInRow = 1;
                     }
+
+                    //Check for most height within a row:
+                    if ((img.Height * _settings.ImageResizing) > maxHeightInRow)
+                        maxHeightInRow = (int) (img.Height * _settings.ImageResizing);
 
                     // Any value other than "notext" writes a PNG copy of the image with its
                     // watermark; "filename" uses the relative path as text, anything else uses
@@ -135,7 +137,7 @@ namespace CollageLib.Collage
                     WriteToTilesContent(tilesContent, _posX, _posY, img.Width, img.Height, img.Filename, img.PngFilename, _settings.ImageResizing);
 
                     //calulate next x for push to next x-position
-                    _posX += (int) (img.Width * _settings.ImageResizing);
+                    _posX += (int) (img.Width * _settings.ImageResizing) + _settings.ImageSpacing;
 
                     imageCounter++;
 
@@ -189,15 +191,13 @@ namespace CollageLib.Collage
 
                     images++;
 
-                    if ((img.Height * _settings.ImageResizing) > maxHeightInRow)
-                    {
-                        maxHeightInRow = (int) (img.Height * _settings.ImageResizing);
-                    }
-
-                    // When the next image would cross MaxWidth, the finished row's width, image
-                    // count and tallest height are stored before starting a new row.
-                    if (tempPosX + _settings.ImageSpacing + (img.Width * _settings.ImageResizing) +
-                        _settings.BorderInPx > _settings.MaxWidth)
+                    // When the next image would cross MaxWidth (or, with MaxWidthType "images", be
+                    // more than MaxWidth images), the finished row's width, image count and tallest
+                    // height are stored before starting a new row.
+                    if (_settings.MaxWidthType == "images"
+                        ? images > _settings.MaxWidth
+                        : tempPosX + _settings.ImageSpacing + (img.Width * _settings.ImageResizing) +
+                          _settings.BorderInPx > _settings.MaxWidth)
                     {
                         if (width < tempPosX + _settings.BorderInPx) width = tempPosX + _settings.BorderInPx;
 
@@ -209,6 +209,11 @@ namespace CollageLib.Collage
                         dim.RowHeights.Add(maxHeightInRow);
                         images = 1;
                         maxHeightInRow = 0;
+                    }
+
+                    if ((img.Height * _settings.ImageResizing) > maxHeightInRow)
+                    {
+                        maxHeightInRow = (int) (img.Height * _settings.ImageResizing);
                     }
 
                     tempPosX += (int) (img.Width * _settings.ImageResizing) + _settings.ImageSpacing;
@@ -241,16 +246,15 @@ namespace CollageLib.Collage
             int previewWidth, previewHeight;
             if (dim.Height > dim.Width)
             {
-                // Scales the longer side to 2500 pixels and divides out ImageResizing, so the
-                // scale applies to the unresized image sizes: height 5000 with resizing 0.5 gives
-                // 2500/5000/0.5 = 1.
-                scale = 2500f / dim.Height / (float) (float) _settings.ImageResizing;
+                // Scales the longer side to 2500 pixels; the computed size already includes
+                // ImageResizing, so photos are drawn at their resized size times this scale.
+                scale = 2500f / dim.Height;
                 previewHeight = 2500;
                 previewWidth = (int) (dim.Width * scale);
             }
             else
             {
-                scale = 2500f / dim.Width / (float) (float) _settings.ImageResizing;
+                scale = 2500f / dim.Width;
                 previewWidth = 2500;
                 previewHeight = (int) (dim.Height * scale);
             }
@@ -265,10 +269,10 @@ namespace CollageLib.Collage
             }
 
             int x;
-            var y = _settings.BorderInPx;
+            var y = (int) (_settings.BorderInPx * scale);
             var rows = 1;
 
-            // Only the headline height is scaled; the border offsets stay in full-size pixels.
+            // The border and headline are scaled like everything else.
             y += (int) (_settings.HeadlineHeight * scale);
 
             var row = 0;
@@ -276,7 +280,7 @@ namespace CollageLib.Collage
             for (var r = 0; r < rows; r++)
             {
                 var images = 0;
-                x = _settings.BorderInPx;
+                x = (int) (_settings.BorderInPx * scale);
                 var imageCounter = 0;
 
                 foreach (var img in _iList)
@@ -287,19 +291,19 @@ namespace CollageLib.Collage
                     // preview wraps exactly where the size calculation did.
                     if (images > dim.NumberOfImagesInRow[row])
                     {
-                        x = _settings.BorderInPx;
+                        x = (int) (_settings.BorderInPx * scale);
                         y += (int) ((dim.RowHeights[row] + _settings.ImageSpacing) * scale);
                         images = 1;
                         row++;
                     }
 
                     Image currentImage = Image.FromFile(img.Filename);
-                    var resized = ImageMethods.ResizeImage(currentImage, Convert.ToDecimal(scale));
+                    var resized = ImageMethods.ResizeImage(currentImage, _settings.ImageResizing * Convert.ToDecimal(scale));
                     var srcRegion = new Rectangle(0, 0, resized.Width, resized.Height);
                     var dstRegion = new Rectangle(x, y, resized.Width, resized.Height);
                     ImageMethods.CopyRegionIntoImage(resized, srcRegion, ref bmp, dstRegion);
 
-                    x += (int) ((img.Width + _settings.ImageSpacing) * scale);
+                    x += (int) (((float) (img.Width * _settings.ImageResizing) + _settings.ImageSpacing) * scale);
 
                     // Covers progress from 10 to 100 percent across the images.
                     updateProgress?.Invoke((int) (((float) imageCounter / _iList.Count) * 0.9 * 100) + 10);
@@ -457,13 +461,13 @@ namespace CollageLib.Collage
                     thisTile.AddressX = firstTile.AddressX + x1;
                     thisTile.XyAddress = thisTile.AddressX + "_" + thisTile.AddressY;
                     // Edge tiles are cut to the remainder of the collage size; when that size is
-                    // an exact multiple of 256 the remainder is 0.
+                    // an exact multiple of 256 they are full tiles.
                     if (thisTile.AddressX == boundaryTile.AddressX)
-                        thisTile.Width = tilesContent.Width % _tilesize;
+                        thisTile.Width = (tilesContent.Width - 1) % _tilesize + 1;
                     else
                         thisTile.Width = _tilesize;
                     if (thisTile.AddressY == boundaryTile.AddressY)
-                        thisTile.Height = tilesContent.Height % _tilesize;
+                        thisTile.Height = (tilesContent.Height - 1) % _tilesize + 1;
                     else
                         thisTile.Height = _tilesize;
 

@@ -11,7 +11,8 @@ namespace CollageLib.Collage.Model
         public string CollageFilename { get; set; }
 
         /// <summary>
-        /// Pixel width at which CalculateCollageWidthAndHeight starts a new row.
+        /// Width at which CalculateCollageWidthAndHeight starts a new row: pixels, or a number of
+        /// images when MaxWidthType is "images".
         /// </summary>
         public int MaxWidth { get; set; }
 

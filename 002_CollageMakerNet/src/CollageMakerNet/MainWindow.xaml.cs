@@ -254,6 +254,7 @@ namespace CollageMakerNet
                 ImageResizing = Math.Round((decimal)slShrinkCollageFactor.Value,2),
                 ImageSpacing = Convert.ToInt32(tbImageSpacing.Text),
                 MaxWidth = Convert.ToInt32(tbCollageWidth.Text),
+                MaxWidthType = ((ComboBoxItem)cbImages.SelectedItem).Tag.ToString(),
                 WatermarkSetting = ((ComboBoxItem)cbWatermark.SelectedItem).Tag.ToString(),
                 WatermarkText = tbWatermark.Text,
                 WatermarkFont = cbWatermarkFont.SelectedItem.ToString(),
