@@ -125,11 +125,12 @@ namespace CollageMakerNet
                 switch (result)
                 {
                     case MessageBoxResult.Yes:
-                        // Overwriting removes both the .szi file and the temp/<collage name>
-                        // folder under the output folder, recursively, so the new run starts from
-                        // an empty working folder.
+                        // Overwriting removes the .szi file and, where a run left it behind, the
+                        // temp/<collage name> folder under the output folder, recursively, so the
+                        // new run starts from an empty working folder.
                         File.Delete(Path.Combine(_settings.OutputFolder, _settings.CollageFilename + ".szi"));
-                        Directory.Delete(Path.Combine(_settings.OutputFolder, "temp", _settings.CollageFilename), true);
+                        if (Directory.Exists(Path.Combine(_settings.OutputFolder, "temp", _settings.CollageFilename)))
+                            Directory.Delete(Path.Combine(_settings.OutputFolder, "temp", _settings.CollageFilename), true);
                         break;
                     case MessageBoxResult.No:
                         return;
@@ -236,9 +237,9 @@ namespace CollageMakerNet
         {
             string overlayImage = "";
             // -1 marks that no overlay is used; the transparency slider value is passed only
-            // together with an overlay file name.
+            // together with a chosen .png file, never with the placeholder text.
             int transparency = -1;
-            if (! string.IsNullOrWhiteSpace(tbOverlayImage.Text) && tbOverlayImage.Text.Contains(".png"))
+            if (! string.IsNullOrWhiteSpace(tbOverlayImage.Text) && tbOverlayImage.Text.EndsWith(".png"))
             {
                 overlayImage = tbOverlayImage.Text;
                 transparency = (int)slTransparency.Value;
