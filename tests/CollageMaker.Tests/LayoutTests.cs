@@ -1,5 +1,4 @@
 using System.Drawing;
-using System.Text;
 using CollageMakerNet;
 using Xunit;
 
@@ -10,12 +9,6 @@ namespace CollageMaker.Tests
     /// </summary>
     public class LayoutTests
     {
-        private static void AssertSize(Szi szi, int width, int height)
-        {
-            Assert.Contains("Height=\"" + height + "\"  Width=\"" + width + "\"",
-                Encoding.UTF8.GetString(szi.Entries["collage/collage.dzi"]));
-        }
-
         [Fact]
         public void EachRowStartsBelowTheTallestPhotoOfTheRowBefore()
         {
@@ -28,7 +21,7 @@ namespace CollageMaker.Tests
 
                 // Rows at y 10, 330 and 1250, the last of one photo; photos 20 pixels apart from x 10.
                 var szi = ws.ReadSzi();
-                AssertSize(szi, 1260, 1560);
+                szi.AssertSize(1260, 1560);
                 var centres = new[]
                 {
                     new Point(210, 160), new Point(630, 160), new Point(1050, 160), new Point(160, 780),
@@ -61,7 +54,7 @@ namespace CollageMaker.Tests
                 new Worker().CreateCollage(ws.Settings(600, 0, 0), null);
 
                 var szi = ws.ReadSzi();
-                AssertSize(szi, 512, 400);
+                szi.AssertSize(512, 400);
                 Assert.Equal(256, szi.Tile(9, 1, 0).Width);
                 Assert.Equal(144, szi.Tile(9, 1, 1).Height);
                 Workspace.AssertColor(Workspace.Colors[1], szi.Pixel(384, 100));
@@ -82,7 +75,7 @@ namespace CollageMaker.Tests
 
                 // At half size the collage is 640x790; the last photo lies at (220, 630), 200x150.
                 var szi = ws.ReadSzi();
-                AssertSize(szi, 640, 790);
+                szi.AssertSize(640, 790);
                 Workspace.AssertColor(Workspace.Colors[7], szi.Pixel(320, 705));
                 Workspace.AssertColor(Workspace.Colors[3], szi.Pixel(85, 400));
                 Workspace.AssertColor(Color.Black, szi.Pixel(425, 705));
@@ -113,7 +106,7 @@ namespace CollageMaker.Tests
 
                 // Rows of 3, 3 and 2 photos; the middle row is the widest.
                 var szi = ws.ReadSzi();
-                AssertSize(szi, 640, 340);
+                szi.AssertSize(640, 340);
                 var centres = new[] {new Point(280, 60), new Point(530, 170), new Point(170, 280)};
                 var colors = new[] {Workspace.Colors[2], Workspace.Colors[5], Workspace.Colors[7]};
                 using (var preview = ws.ReadPreview())

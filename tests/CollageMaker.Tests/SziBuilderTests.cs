@@ -43,8 +43,7 @@ namespace CollageMaker.Tests
                 var dzi = Encoding.UTF8.GetString(szi.Entries["collage/collage.dzi"]);
                 Assert.Contains("TileSize=\"256\"", dzi);
                 Assert.Contains("Overlap=\"0\"", dzi);
-                Assert.Contains("Height=\"220\"", dzi);
-                Assert.Contains("Width=\"890\"", dzi);
+                szi.AssertSize(890, 220);
 
                 // ceil(log2(890)) = 10: levels 0 to 10, each half of the one above, rounded up.
                 Assert.Equal(10, szi.BaseLevel);

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Drawing;
+using System.IO;
 using System.Linq;
-using System.Text;
 using CollageMakerNet;
 using Xunit;
 
@@ -40,13 +40,13 @@ namespace CollageMaker.Tests
                 ws.Photo("b.JPEG", 300, 200, Workspace.Colors[1]);
                 ws.Photo("sub/c.jpg", 300, 200, Workspace.Colors[2]);
                 ws.Photo("sub/d.png", 300, 200, Workspace.Colors[3]);
-                System.IO.File.WriteAllText(System.IO.Path.Combine(ws.Images, "notes.txt"), "not a photo");
+                File.WriteAllText(Path.Combine(ws.Images, "notes.txt"), "not a photo");
                 var progress = new List<int>();
 
                 new Worker().CreateCollage(ws.Settings(1000, 10, 20), progress.Add);
 
                 var szi = ws.ReadSzi();
-                Assert.Contains("Height=\"220\"  Width=\"960\"", Encoding.UTF8.GetString(szi.Entries["collage/collage.dzi"]));
+                szi.AssertSize(960, 220);
                 Workspace.AssertColor(Workspace.Colors[0], szi.Pixel(160, 110));
                 Workspace.AssertColor(Workspace.Colors[1], szi.Pixel(480, 110));
                 Workspace.AssertColor(Workspace.Colors[2], szi.Pixel(800, 110));

@@ -5,6 +5,7 @@ using System.Drawing.Imaging;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
+using System.Text;
 using CollageLib.Collage.Model;
 using Xunit;
 
@@ -158,6 +159,12 @@ namespace CollageMaker.Tests
         public Color Pixel(int x, int y)
         {
             return Pixel(BaseLevel, x, y);
+        }
+
+        public void AssertSize(int width, int height)
+        {
+            Assert.Contains("Height=\"" + height + "\"  Width=\"" + width + "\"",
+                Encoding.UTF8.GetString(Entries["collage/collage.dzi"]));
         }
     }
 }
