@@ -121,15 +121,18 @@ namespace CollageLib.Collage
                                 watermarkText = _settings.WatermarkText;
                             }
 
-                            processedBitmap = FileInstance.CreateImageOverlays.CreateOverlayForSingleFileFromPng(processedBitmap,
-                                watermarkText, _settings);
+                            using (var loadedBitmap = processedBitmap)
+                                processedBitmap = FileInstance.CreateImageOverlays.CreateOverlayForSingleFileFromPng(loadedBitmap,
+                                    watermarkText, _settings);
                         }
 
                         var pngByteArray = FileInstance.CreateImageOverlays.ConvertBitmapToPng(processedBitmap);
-                        // The PNG name comes only from the file name without extension, so two
-                        // images with the same name in different folders map to the same PNG path.
+                        processedBitmap.Dispose();
+                        // The PNG keeps the image's relative path, so two images with the same
+                        // name in different folders get PNGs of their own.
                         img.PngFilename = Path.Combine(_settings.OutputFolder, "temp", _settings.CollageFilename, "png",
-                            Path.GetFileNameWithoutExtension(img.FilenameWithRelativePath) + ".png");
+                            img.FilenameWithRelativePath + ".png");
+                        Directory.CreateDirectory(Path.GetDirectoryName(img.PngFilename));
                         File.WriteAllBytes(img.PngFilename, pngByteArray);
                     }
 
@@ -302,6 +305,8 @@ namespace CollageLib.Collage
                     var srcRegion = new Rectangle(0, 0, resized.Width, resized.Height);
                     var dstRegion = new Rectangle(x, y, resized.Width, resized.Height);
                     ImageMethods.CopyRegionIntoImage(resized, srcRegion, ref bmp, dstRegion);
+                    resized.Dispose();
+                    currentImage.Dispose();
 
                     x += (int) (((float) (img.Width * _settings.ImageResizing) + _settings.ImageSpacing) * scale);
 
@@ -311,6 +316,7 @@ namespace CollageLib.Collage
             }
 
             var ms = ImageMethods.SaveJpegToMem(bmp, 85);
+            bmp.Dispose();
             // Rewinds the stream so the read below starts at the first JPEG byte.
             ms.Position = 0;
 
@@ -510,7 +516,7 @@ namespace CollageLib.Collage
                 filename, backgroundColor, fontColor);
             ch.CreateCollageHeader();
             this.WriteToTilesContent(tilesContent, _settings.BorderInPx, _posY, tilesContent.Width - 2 * _settings.BorderInPx,
-                _settings.HeadlineHeight, filename);
+                height, filename);
         }
     }
 }

@@ -36,6 +36,9 @@ namespace CollageLib
                 .Where(f => new[] {".jpg", ".jpeg"}.Contains(Path.GetExtension(f).ToLowerInvariant()))
                 .OrderBy(f => f, StringComparer.Ordinal)
                 .ToList();
+            // Without photos the collage would have no size and the pyramid no top level.
+            if (files.Count == 0)
+                throw new FileNotFoundException("There are no JPEG images in " + _settings.ImageFolder);
 
             _imageList = new List<ImageObj>();
             foreach (var file in files)

@@ -30,33 +30,37 @@ namespace CollageLib.Collage
 
         public void CreateCollageHeader()
         {
-            var bmp = new Bitmap(_width, _height);
+            using (var bmp = new Bitmap(_width, _height))
+            {
+                // Text is drawn inside a box inset 10 percent from each edge: width 1000 gives x 100
+                // and box width 800.
+                var graphicsRectangleF =
+                    new RectangleF(Convert.ToInt32(_width*.1m), Convert.ToInt32(_height*.1m),
+                        Convert.ToInt32(_width-(_width*0.2m)), Convert.ToInt32(_height-(_height*0.2m)));
 
-            // Text is drawn inside a box inset 10 percent from each edge: width 1000 gives x 100
-            // and box width 800.
-            var graphicsRectangleF =
-                new RectangleF(Convert.ToInt32(_width*.1m), Convert.ToInt32(_height*.1m),
-                    Convert.ToInt32(_width-(_width*0.2m)), Convert.ToInt32(_height-(_height*0.2m)));
+                using (var graph = Graphics.FromImage(bmp))
+                using (var solidBrush = new SolidBrush(_fontColor))
+                using (var font = new Font("Tahoma", Convert.ToInt32(_height*.3)))
+                {
+                    graph.Clear(_backgroundColor);
 
-            var graph = Graphics.FromImage(bmp);
-            graph.Clear(_backgroundColor);
+                    graph.SmoothingMode = SmoothingMode.AntiAlias;
+                    graph.InterpolationMode = InterpolationMode.HighQualityBicubic;
+                    graph.PixelOffsetMode = PixelOffsetMode.HighQuality;
 
-            graph.SmoothingMode = SmoothingMode.AntiAlias;
-            graph.InterpolationMode = InterpolationMode.HighQualityBicubic;
-            graph.PixelOffsetMode = PixelOffsetMode.HighQuality;
+                    // Font size is 30 percent of the header height in points: height 100 gives size 30.
+                    graph.DrawString(_text, font, solidBrush, graphicsRectangleF);
+                    graph.Flush();
+                }
 
-            var solidBrush = new SolidBrush(_fontColor);
-            // Font size is 30 percent of the header height in points: height 100 gives size 30.
-            graph.DrawString(_text, new Font("Tahoma", Convert.ToInt32(_height*.3)), solidBrush, graphicsRectangleF);
-            graph.Flush();
+                var encoder = System.Drawing.Imaging.Encoder.Quality;
 
-            var encoder = System.Drawing.Imaging.Encoder.Quality;
+                var encoderParameters = new EncoderParameters(1);
+                var encoderParameter = new EncoderParameter(encoder, 50L);
+                encoderParameters.Param[0] = encoderParameter;
 
-            var encoderParameters = new EncoderParameters(1);
-            var encoderParameter = new EncoderParameter(encoder, 50L);
-            encoderParameters.Param[0] = encoderParameter;
-
-            bmp.Save(_filename, ImageFormat.Jpeg);
+                bmp.Save(_filename, GetEncoder(ImageFormat.Jpeg), encoderParameters);
+            }
         }
 
         //To simply return ImageCodecInfo object for specifed ImageFormat.
@@ -64,7 +68,7 @@ namespace CollageLib.Collage
         {
             // Compares each codec's FormatID with the format Guid and returns null when none
             // matches.
-            var codecs = ImageCodecInfo.GetImageDecoders();
+            var codecs = ImageCodecInfo.GetImageEncoders();
             foreach (var codec in codecs)
             {
                 if (codec.FormatID == format.Guid)

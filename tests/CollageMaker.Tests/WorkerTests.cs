@@ -54,6 +54,10 @@ namespace CollageMaker.Tests
                 Assert.Equal(100, progress.Last());
                 Assert.True(progress.Take(3).All(p => p <= 5));
             }
+
+            // A folder without JPEGs stops at the listing instead of laying out an empty collage.
+            using (var ws = new Workspace())
+                Assert.Throws<FileNotFoundException>(() => new Worker().CreateCollage(ws.Settings(1000, 10, 20), null));
         }
 
         [Theory]
@@ -64,8 +68,9 @@ namespace CollageMaker.Tests
         {
             using (var ws = new Workspace())
             {
+                // The same file name in two folders: each photo keeps its own watermarked copy.
                 ws.Photo("another_long_name.jpg", 600, 200, Color.Gray);
-                ws.Photo("sub/a_long_file_name.jpg", 600, 200, Color.Gray);
+                ws.Photo("sub/another_long_name.jpg", 600, 200, Color.Navy);
                 var settings = ws.Settings(2000, 0, 0);
                 settings.WatermarkSetting = watermark;
                 settings.WatermarkText = "I";
@@ -77,6 +82,7 @@ namespace CollageMaker.Tests
                 var szi = ws.ReadSzi();
                 foreach (var left in new[] {0, 600})
                 {
+                    Workspace.AssertColor(left == 0 ? Color.Gray : Color.Navy, szi.Pixel(left + 5, 190));
                     // The yellow pixels of the text, within the photo that starts at x = left.
                     var ink = new List<Point>();
                     for (var x = left; x < left + 600; x++)
