@@ -119,9 +119,9 @@ namespace SimSziBuilder.SziWriter
                         if (_tC.Tiles[curTile].SourceImages.Count == 1)
                         {
                             SourceImage curImage = _tC.Tiles[curTile].SourceImages[0];
-                            // The raw file can be used as-is only when a single image exactly
-                            // fills the tile with no offsets.
-                            if (curImage.ImageHeight == t.Height && curImage.ImageWidth == t.Width && curImage.OffsetSourceX == 0 && curImage.OffsetTargetX == 0 && curImage.OffsetSourceY == 0 && curImage.OffsetTargetY == 0)
+                            // The raw file can be used as-is only when a single unresized image
+                            // exactly fills the tile with no offsets.
+                            if (curImage.ImageHeight == t.Height && curImage.ImageWidth == t.Width && curImage.OffsetSourceX == 0 && curImage.OffsetTargetX == 0 && curImage.OffsetSourceY == 0 && curImage.OffsetTargetY == 0 && curImage.ImageResize == 1)
                             {
                                 // Passing the stored bytes through avoids decoding and
                                 // re-encoding; any PNG or overlay forces a Bitmap.
@@ -140,6 +140,7 @@ namespace SimSziBuilder.SziWriter
                         else
                             //slow path:
                             curBitmap = ImageHelper.BuildTileFromImages(_tC.Tiles[curTile].SourceImages, _tC.Tiles[curTile].Width, _tC.Tiles[curTile].Height, _fC, _tileSize, blankTile, _bgColor);
+                        blankTile.Dispose();
                     }
                     else
                     {
@@ -157,6 +158,7 @@ namespace SimSziBuilder.SziWriter
                             TileQuality = 30;//override
                             Bitmap blankTile = (Bitmap)_standardBlankTile.Clone();
                             curBitmap = ImageHelper.CreateBlankTile(t.Width, t.Height, _tileSize, _bgColor, blankTile);
+                            blankTile.Dispose();
                         }
                     }
                     //Manipulate Bitmap here for overlays and get mem stream:
@@ -170,8 +172,8 @@ namespace SimSziBuilder.SziWriter
                     else
                     {
                         // Edge tiles narrower or shorter than the tile size are re-encoded so the
-                        // image has the edge dimensions.
-                        if (t.Width != _tileSize || t.Height != _tileSize)
+                        // image has the edge dimensions; a raw file passed through already has them.
+                        if (curBitmap != null && (t.Width != _tileSize || t.Height != _tileSize))
                             memTile = ImageHelper.SaveJpegToMem(curBitmap, TileQuality);
                     }
 
@@ -181,6 +183,7 @@ namespace SimSziBuilder.SziWriter
                     {
                         memTile = ImageHelper.SaveJpegToMem(curBitmap, TileQuality);
                     }
+                    curBitmap?.Dispose();
                     memTile.Position = 0;
                     // The cached copy feeds WriteSziRow when it builds the next level up; it must
                     // be written before that row is triggered.
@@ -335,6 +338,8 @@ namespace SimSziBuilder.SziWriter
                 Bitmap blankTile = (Bitmap)_standardBlankTile.Clone();
                 Bitmap curBitmap = ImageHelper.BuildTileFromImages(images, tileWidth, tileHeight, _fC, _tileSize, blankTile, _bgColor);                
                 MemoryStream tileStream = ImageHelper.SaveJpegToMem(curBitmap, _jpegQuality);
+                blankTile.Dispose();
+                curBitmap.Dispose();
                 tileStream.Position = 0;
                 _fC.WriteToCache(curTileCacheName, tileStream);
 

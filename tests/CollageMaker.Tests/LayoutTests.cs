@@ -64,6 +64,35 @@ namespace CollageMaker.Tests
         }
 
         [Fact]
+        public void APhotoThatAloneFillsATileIsCopiedOnlyAtItsOwnSize()
+        {
+            // The whole collage is one 200x150 photo: its only tile is an edge tile of that size.
+            using (var ws = new Workspace())
+            {
+                ws.Photos(new Size(200, 150));
+                new Worker().CreateCollage(ws.Settings(1000, 0, 0), null);
+
+                var szi = ws.ReadSzi();
+                szi.AssertSize(200, 150);
+                Workspace.AssertColor(Workspace.Colors[0], szi.Pixel(199, 149));
+            }
+
+            // At half size the first 256x256 photo fills a quarter of tile 0_0; spacing 128 keeps
+            // the others out of that tile.
+            using (var ws = new Workspace())
+            {
+                ws.Photos(new Size(256, 256), new Size(256, 256), new Size(256, 256));
+                new Worker().CreateCollage(ws.Settings(600, 0, 128, 0.5m), null);
+
+                var szi = ws.ReadSzi();
+                szi.AssertSize(384, 384);
+                Workspace.AssertColor(Workspace.Colors[0], szi.Pixel(64, 64));
+                Workspace.AssertColor(Color.Black, szi.Pixel(200, 200));
+                Workspace.AssertColor(Workspace.Colors[1], szi.Pixel(320, 64));
+            }
+        }
+
+        [Fact]
         public void ResizedPhotosKeepTheirPlacesInThePreviewAndTheSzi()
         {
             using (var ws = new Workspace())
