@@ -96,13 +96,20 @@ namespace CollageMakerNet
             // The work runs on a pool thread so the window stays responsive; both buttons stay
             // disabled until it returns, which prevents a second run from starting on the same
             // output.
-            await Task.Run(() =>
-                {
-                    Action<int> updateProgress = UpdateProgress;
-                    var worker = new Worker();
-                    worker.CreatePreview(settings, updateProgress);
-                }
-            );
+            try
+            {
+                await Task.Run(() =>
+                    {
+                        Action<int> updateProgress = UpdateProgress;
+                        var worker = new Worker();
+                        worker.CreatePreview(settings, updateProgress);
+                    }
+                );
+            }
+            catch (Exception exc)
+            {
+                MessageBox.Show("There was an error: " + exc.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Information);
+            }
             bCreateFullCollage.IsEnabled = true;
             bCreatePreview.IsEnabled = true;
         }
@@ -145,6 +152,7 @@ namespace CollageMakerNet
             // Only the full collage restarts the stopwatch; UpdateProgress reads whatever elapsed
             // time it holds.
             _timer.Restart();
+            var finished = false;
             try
             {
                 await Task.Run(() =>
@@ -154,11 +162,13 @@ namespace CollageMakerNet
                         worker.CreateCollage(settings, updateProgress);
                     }
                 );
+                finished = true;
             }
             catch (Exception exc)
             {
                 // An exception thrown inside Task.Run surfaces here at the await; its message is
-                // shown, and the buttons are re-enabled below either way.
+                // shown instead of the "finished" one, and the buttons are re-enabled below either
+                // way.
                 MessageBox.Show("There was an error: " + exc.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Information);
             }
 
@@ -167,7 +177,8 @@ namespace CollageMakerNet
             labelTime.Content = $"{ts.Hours:00}:{ts.Minutes:00}:{ts.Seconds:00}";
                 bCreateFullCollage.IsEnabled = true;
             bCreatePreview.IsEnabled = true;
-            MessageBox.Show("The collage is finished!", "Collage done", MessageBoxButton.OK, MessageBoxImage.Information);
+            if (finished)
+                MessageBox.Show("The collage is finished!", "Collage done", MessageBoxButton.OK, MessageBoxImage.Information);
         }
 
         /// <summary>
@@ -245,7 +256,7 @@ namespace CollageMakerNet
                 transparency = (int)slTransparency.Value;
             }
             // Convert.ToInt32 and Convert.ToDecimal throw FormatException on an empty box, because
-            // the input filters allow the text to be cleared.
+            // the input filters allow the text to be cleared; areSettingsOK turns it into a message.
             var settings = new CollageLib.Collage.Model.Settings
             {
                 BorderInPx = Convert.ToInt32(tbBorderSize.Text),
@@ -293,8 +304,16 @@ namespace CollageMakerNet
         private bool areSettingsOK()
         {
             // CollectSettings runs first so that _settings is current for the watermark check
-            // below; it can throw on empty numeric boxes before any message is shown.
-            var settings=CollectSettings();
+            // below; a numeric box that is empty or not a number stops here with a message.
+            try
+            {
+                var settings=CollectSettings();
+            }
+            catch (FormatException)
+            {
+                WF.MessageBox.Show("Every number field must hold a number!");
+                return false;
+            }
             if (tbCollageName.Text.Trim() == "")
             {
                 WF.MessageBox.Show("The Collage must have a name!");
